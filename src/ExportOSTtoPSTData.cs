@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Aspose.Email.Outlook;
+using LumiSoft.Net.Mime;
 using Domino;
 using MapiMessage = Aspose.Email.Outlook.MapiMessage;
 using BodyContentType = Aspose.Email.Outlook.BodyContentType;
@@ -784,7 +785,7 @@ namespace MBOXtoNSFConverter
                                     parentPath = item.TreeNode.FullPath;
                                 }
 
-                                var path = sdest + @"\" +
+                                var path = sdest + Path.DirectorySeparatorChar +
                                     parentPath.Replace(SourceFolderPath, "");
                                 path = path.Replace(@"\\", @"\");
                                 Directory.CreateDirectory(path);
@@ -895,7 +896,7 @@ namespace MBOXtoNSFConverter
                                                     }
 
                                                     string sub = mapiMessage.Subject.Replace("-", " ").Replace(@"\", " ").Replace(":", " ").Replace("/", " ");
-                                                    mapiMessage.Save(path + @"\" + sub + RES.STR_MSGEXT);
+                                                    mapiMessage.Save(path + Path.DirectorySeparatorChar + sub + RES.STR_MSGEXT);
 
                                                     if (lblLog.InvokeRequired)
                                                     {
@@ -949,7 +950,7 @@ namespace MBOXtoNSFConverter
                                     parentPath = item.TreeNode.FullPath;
                                 }
 
-                                var path = sdest + @"\" +
+                                var path = sdest + Path.DirectorySeparatorChar +
                                     parentPath.Replace(SourceFolderPath, "");
                                 path = path.Replace(@"\\", @"\");
                                 Directory.CreateDirectory(path);
@@ -1060,7 +1061,7 @@ namespace MBOXtoNSFConverter
                                                     }
 
                                                     string sub = mapiMessage.Subject.Replace("-", " ").Replace(@"\", " ").Replace(":", " ").Replace("/", " ");
-                                                    mapiMessage.Save(path + @"\" + sub + RES.STR_FOLDERTYPEEMLEXT, saveOptions.DefaultEml);
+                                                    mapiMessage.Save(path + Path.DirectorySeparatorChar + sub + RES.STR_FOLDERTYPEEMLEXT, saveOptions.DefaultEml);
 
                                                     if (lblLog.InvokeRequired)
                                                     {
@@ -1117,7 +1118,7 @@ namespace MBOXtoNSFConverter
 
                                 string folder = parentPath;
                                 folder = folder.Replace(SourceFolderPath, "");
-                                var path = sdest + @"\" + folder;
+                                var path = sdest + Path.DirectorySeparatorChar + folder;
 
                                 path = path.Replace(@"\\", @"\");
                                 Directory.CreateDirectory(path);
@@ -1228,7 +1229,7 @@ namespace MBOXtoNSFConverter
                                                     }
 
                                                     string sub = mapiMessage.Subject.Replace("-", " ").Replace(@"\", " ").Replace(":", " ").Replace("/", " ");
-                                                    mapiMessage.Save(path + @"\" + sub + @".html", saveOptions.DefaultHtml);
+                                                    mapiMessage.Save(path + Path.DirectorySeparatorChar + sub + @".html", saveOptions.DefaultHtml);
 
                                                     if (lblLog.InvokeRequired)
                                                     {
@@ -1299,7 +1300,7 @@ namespace MBOXtoNSFConverter
             {
                 suffix = RES.STR_NSFARCHIVESUFFIX;
             }
-            string s = sdest + @"\" + DestinationStoreName + suffix + RES.STR_NSFEXT;
+            string s = sdest + Path.DirectorySeparatorChar + DestinationStoreName + suffix + RES.STR_NSFEXT;
 
             if (File.Exists(s))
             {
@@ -1310,7 +1311,7 @@ namespace MBOXtoNSFConverter
                 sdome = sdome.Replace(@"\", "");
                 sdome = sdome.Replace(RES.STR_DATESEPARATOR, "");
                 sdome = sdome.Replace(@":", "");
-                s = sdest + @"\" + DestinationStoreName +
+                s = sdest + Path.DirectorySeparatorChar + DestinationStoreName +
                     sdome + suffix + RES.STR_NSFEXT;
             }
             return s;
@@ -2096,7 +2097,7 @@ namespace MBOXtoNSFConverter
 
         public string getPSTPath(string SelectedFolder)
         {
-            string s = sdest + @"\" + DestinationStoreName + RES.STR_FOLDERTYPEPERSONALDATAFILE;
+            string s = sdest + Path.DirectorySeparatorChar + DestinationStoreName + RES.STR_FOLDERTYPEPERSONALDATAFILE;
 
             if (File.Exists(s))
             {
@@ -2107,7 +2108,7 @@ namespace MBOXtoNSFConverter
                 sdome = sdome.Replace(@"\", "");
                 sdome = sdome.Replace("/", "");
                 sdome = sdome.Replace(@":", "");
-                s = sdest + @"\" + DestinationStoreName +
+                s = sdest + Path.DirectorySeparatorChar + DestinationStoreName +
                     sdome + RES.STR_FOLDERTYPEPERSONALDATAFILE;
             }
             return s;
