@@ -9,7 +9,6 @@ using System.Net;
 using System.Text;
 using MimeKit;
 using MsgKit;
-using MsgKit.Enums;
 
 namespace Aspose.Email.Outlook
 {

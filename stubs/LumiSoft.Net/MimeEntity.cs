@@ -117,10 +117,14 @@ namespace LumiSoft.Net.Mime
         {
             get
             {
+                if (Entity is Multipart)
+                {
+                    return null;
+                }
                 MimePart part = Entity as MimePart;
                 if (part == null || part.Content == null)
                 {
-                    return Entity is Multipart ? null : DataEncoded;
+                    return DataEncoded;
                 }
                 using (MemoryStream stream = new MemoryStream())
                 {

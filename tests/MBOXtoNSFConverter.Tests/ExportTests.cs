@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using MBOXtoNSFConverter;
 using MimeKit;
 using Xunit;
 

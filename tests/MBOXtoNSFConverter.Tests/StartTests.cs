@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using MBOXtoNSFConverter;
 using Xunit;
 
 namespace MBOXtoNSFConverter.Tests
