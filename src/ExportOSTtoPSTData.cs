@@ -231,6 +231,10 @@ namespace MBOXtoNSFConverter
                                                         break;
                                                     }
                                                 }
+                                                if (counting == 1)
+                                                {
+                                                    break;
+                                                }
 
                                                 try
                                                 {
@@ -474,6 +478,10 @@ namespace MBOXtoNSFConverter
                                                     {
                                                         break;
                                                     }
+                                                }
+                                                if (counting == 1)
+                                                {
+                                                    break;
                                                 }
                                                 try
                                                 {
@@ -759,6 +767,7 @@ namespace MBOXtoNSFConverter
                             btnExport.Enabled = true;
                             MessageBox.Show(excp.Message, RES.STR_MBOXLOTUSERRORTITLE);
                         }
+                        return;
                     }
                 }
                 else if (whatToExport == RES.STR_MSGTYPE)
@@ -821,6 +830,10 @@ namespace MBOXtoNSFConverter
                                                     {
                                                         break;
                                                     }
+                                                }
+                                                if (counting == 1)
+                                                {
+                                                    break;
                                                 }
                                                 try
                                                 {
@@ -896,7 +909,7 @@ namespace MBOXtoNSFConverter
                                                     }
 
                                                     string sub = mapiMessage.Subject.Replace("-", " ").Replace(@"\", " ").Replace(":", " ").Replace("/", " ");
-                                                    mapiMessage.Save(path + Path.DirectorySeparatorChar + sub + RES.STR_MSGEXT);
+                                                    mapiMessage.Save(GetFreeFilePath(path, sub, RES.STR_MSGEXT));
 
                                                     if (lblLog.InvokeRequired)
                                                     {
@@ -987,6 +1000,10 @@ namespace MBOXtoNSFConverter
                                                         break;
                                                     }
                                                 }
+                                                if (counting == 1)
+                                                {
+                                                    break;
+                                                }
                                                 try
                                                 {
                                                     MimeEntity[] me = fi.MimeEntities;
@@ -1061,7 +1078,7 @@ namespace MBOXtoNSFConverter
                                                     }
 
                                                     string sub = mapiMessage.Subject.Replace("-", " ").Replace(@"\", " ").Replace(":", " ").Replace("/", " ");
-                                                    mapiMessage.Save(path + Path.DirectorySeparatorChar + sub + RES.STR_FOLDERTYPEEMLEXT, saveOptions.DefaultEml);
+                                                    mapiMessage.Save(GetFreeFilePath(path, sub, RES.STR_FOLDERTYPEEMLEXT), saveOptions.DefaultEml);
 
                                                     if (lblLog.InvokeRequired)
                                                     {
@@ -1155,6 +1172,10 @@ namespace MBOXtoNSFConverter
                                                         break;
                                                     }
                                                 }
+                                                if (counting == 1)
+                                                {
+                                                    break;
+                                                }
                                                 try
                                                 {
                                                     MimeEntity[] me = fi.MimeEntities;
@@ -1229,7 +1250,7 @@ namespace MBOXtoNSFConverter
                                                     }
 
                                                     string sub = mapiMessage.Subject.Replace("-", " ").Replace(@"\", " ").Replace(":", " ").Replace("/", " ");
-                                                    mapiMessage.Save(path + Path.DirectorySeparatorChar + sub + @".html", saveOptions.DefaultHtml);
+                                                    mapiMessage.Save(GetFreeFilePath(path, sub, @".html"), saveOptions.DefaultHtml);
 
                                                     if (lblLog.InvokeRequired)
                                                     {
@@ -1260,6 +1281,12 @@ namespace MBOXtoNSFConverter
                     }
                 }
 
+                if (counting == 1)
+                {
+                    ReleaseStore();
+                    return;
+                }
+
                 if (btnExport.InvokeRequired)
                 {
                     btnExport.Invoke((MethodInvoker)delegate ()
@@ -1276,9 +1303,30 @@ namespace MBOXtoNSFConverter
 
                 ReleaseStore();
             }
-            catch
+            catch (Exception ex)
             {
+                ReleaseStore();
+                btnExport.Invoke((MethodInvoker)delegate ()
+                {
+                    btnExport.Enabled = true;
+                    MessageBox.Show(ex.Message);
+                });
             }
+        }
+
+        // The subject's file in folder, with characters a file name can't hold made spaces and a number added where that file is there already
+        private static string GetFreeFilePath(string folder, string subject, string extension)
+        {
+            foreach (char c in Path.GetInvalidFileNameChars())
+            {
+                subject = subject.Replace(c, ' ');
+            }
+            string file = folder + Path.DirectorySeparatorChar + subject + extension;
+            for (int i = 1; File.Exists(file); i++)
+            {
+                file = folder + Path.DirectorySeparatorChar + subject + string.Format(RES.STR_FILENUMBERFORMAT, i) + extension;
+            }
+            return file;
         }
 
         private static string GetStringFromStream(byte[] data)
@@ -2165,6 +2213,7 @@ namespace MBOXtoNSFConverter
 
         private void ExportOSTtoPSTData_FormClosing(object sender, FormClosingEventArgs e)
         {
+            counting = 1;
             try
             {
                 if (workerThread.ThreadState.ToString() == System.Threading.ThreadState.Running.ToString())
@@ -2613,7 +2662,8 @@ namespace MBOXtoNSFConverter
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message);
+                if (counting == 0)
+                    MessageBox.Show(ex.Message);
             }
         }
 

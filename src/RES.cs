@@ -58,6 +58,7 @@ namespace MBOXtoNSFConverter
         // Files
         public const string STR_FOLDERTYPEEMLEXT = ".eml";
         public const string STR_MSGEXT = ".msg";
+        public const string STR_FILENUMBERFORMAT = " ({0})";
         public const string STR_NSFEXT = ".nsf";
         public const string STR_FOLDERTYPEPERSONALDATAFILE = ".pst";
         public const string STR_FOLDERTYPETEXTPLAIN = "text/plain";

@@ -40,9 +40,12 @@ namespace Aspose.Email.Outlook.Pst
         public MessageStore Store { get; private set; }
         public FolderInfo RootFolder { get; private set; }
 
+        // Writes the empty store at once, so a path that can't be written fails here
         public static PersonalStorage Create(string path, FileFormatVersion version)
         {
-            return new PersonalStorage(path);
+            PersonalStorage pst = new PersonalStorage(path);
+            pst.Dispose();
+            return pst;
         }
 
         public static PersonalStorage FromFile(string path, bool writable)

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using MimeKit;
 using Xunit;
 
@@ -27,14 +28,14 @@ namespace MBOXtoNSFConverter.Tests
         {
             string mailFolder = Mail.NewFolder();
             string destination = Mail.NewFolder();
-            Mail.WriteMbox(mailFolder, "Inbox.mbox", Mail.Report, Mail.Lunch);
+            Mail.WriteMbox(mailFolder, "Inbox.mbox", Mail.Report, Mail.Lunch, Mail.Plain("Lunch"));
 
             var seen = Mail.Export(Mail.Window(mailFolder, destination), target);
 
             Assert.Equal(new[] { ": " + RES.STR_SELECTTREENODE, RES.STR_MBOXDONE + ": " + RES.STR_RESULTANT }, seen);
             string folder = Path.Combine(destination, "Inbox.mbox");
             string extension = "." + target.ToLowerInvariant();
-            Assert.Equal(new[] { "Lunch" + extension, "Report" + extension }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(name => name));
+            Assert.Equal(new[] { "Lunch (1)" + extension, "Lunch" + extension, "Report" + extension }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal));
             string report = Path.Combine(folder, "Report" + extension);
             string lunch = Path.Combine(folder, "Lunch" + extension);
             if (target == "EML")
@@ -117,6 +118,25 @@ namespace MBOXtoNSFConverter.Tests
             Assert.StartsWith(RES.STR_DEFAULTSTORENAME, Path.GetFileName(second));
             Assert.Contains("Message: Budget", Listing(second));
             Assert.Equal(listing, File.ReadAllText(pst));
+        }
+
+        [Theory]
+        [InlineData("PST", "")]
+        [InlineData("Lotus NSF", RES.STR_MBOXLOTUSERRORTITLE)]
+        public void StoreThatCannotBeCreatedShowsTheErrorAndNotDone(string target, string caption)
+        {
+            string mailFolder = Mail.NewFolder();
+            string destination = Path.Combine(Mail.NewFolder(), "missing");
+            Mail.WriteMbox(mailFolder, "Inbox.mbox", Mail.Lunch);
+            ExportOSTtoPSTData window = Mail.Window(mailFolder, destination);
+            Control export = window.Controls["btnExport"];
+
+            var seen = Mail.Export(window, target);
+
+            Assert.Equal(2, seen.Count);
+            Assert.StartsWith(caption + ": ", seen[1]);
+            Assert.Contains(destination, seen[1]);
+            Assert.True(export.Enabled);
         }
 
         [Fact]

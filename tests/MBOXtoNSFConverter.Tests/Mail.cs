@@ -50,7 +50,7 @@ namespace MBOXtoNSFConverter.Tests
             return window;
         }
 
-        // Shows the window, chooses the target and presses Export; answers the message boxes and closes the window once the done message is answered
+        // Shows the window, chooses the target and presses Export; answers the message boxes with OK
         public static List<string> Export(ExportOSTtoPSTData window, string target)
         {
             return Run(window, shown =>
@@ -60,11 +60,13 @@ namespace MBOXtoNSFConverter.Tests
             }, caption => DialogResult.OK);
         }
 
-        // Runs the window until it closes: each message box is recorded as "caption: text" and answered
+        // Runs the window until it closes: each message box is recorded as "caption: text" and answered;
+        // an export's window is closed once a box after the notice was answered, the Export button is back and no box came for over half a second
         public static List<string> Run(Form window, Action<Form> act, Func<string, DialogResult> answer)
         {
             List<string> seen = new List<string>();
             HashSet<Form> answered = new HashSet<Form>();
+            int quiet = 0;
             DateTime deadline = DateTime.Now.AddSeconds(60);
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += (sender, e) =>
@@ -75,7 +77,8 @@ namespace MBOXtoNSFConverter.Tests
                     seen.Add(box.Text + ": " + box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
                     box.DialogResult = answer(box.Text);
                 }
-                if ((boxes.Count == 0 && seen.LastOrDefault() == RES.STR_MBOXDONE + ": " + RES.STR_RESULTANT) || DateTime.Now > deadline)
+                quiet = boxes.Count == 0 ? quiet + 1 : 0;
+                if ((quiet > 5 && seen.Count > 1 && window.Controls["btnExport"].Enabled) || DateTime.Now > deadline)
                 {
                     window.Close();
                 }

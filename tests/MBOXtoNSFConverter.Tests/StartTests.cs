@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -44,6 +46,29 @@ namespace MBOXtoNSFConverter.Tests
             Assert.True(openAfterNo);
             Assert.Equal(2, seen.Count(line => line == RES.STR_STOPPINGCONVERTATION + ": " + RES.STR_STOPCONVERTING));
             Assert.True(window.IsDisposed);
+        }
+
+        [Fact]
+        public void ExitDuringAnExportStopsIt()
+        {
+            string mailFolder = Mail.NewFolder();
+            string destination = Mail.NewFolder();
+            for (int i = 1; i <= 20; i++)
+            {
+                Mail.WriteMbox(mailFolder, "Box" + i + ".mbox", Enumerable.Range(1, 30).Select(j => Mail.Plain("Message " + j)).ToArray());
+            }
+            var seen = Mail.Run(Mail.Window(mailFolder, destination), shown =>
+            {
+                ((ComboBox)shown.Controls["cmbConvertTo"]).SelectedItem = RES.STR_EML;
+                ((Button)shown.Controls["btnExport"]).PerformClick();
+                ((Button)shown.Controls["btnExit"]).PerformClick();
+            }, caption => caption == RES.STR_STOPPINGCONVERTATION ? DialogResult.Yes : DialogResult.OK);
+            int written = Directory.GetFiles(destination, "*.eml", SearchOption.AllDirectories).Length;
+            Thread.Sleep(1000);
+
+            Assert.Equal(new[] { ": " + RES.STR_SELECTTREENODE, RES.STR_STOPPINGCONVERTATION + ": " + RES.STR_STOPCONVERTING }, seen);
+            Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), form => form.GetType().Name == "MessageBoxForm");
+            Assert.InRange(Directory.GetFiles(destination, "*.eml", SearchOption.AllDirectories).Length, 0, Math.Min(written + 1, 599));
         }
 
         [Fact]
