@@ -43,17 +43,17 @@ namespace MBOXtoNSFConverter
         public string tempPath { get; set; }
         private PersonalStorage pst;
         private PersonalStorage pst1;
-        private Aspose.Email.Outlook.Pst.FolderInfo fld1;
+        private Aspose.Email.Outlook.Pst.FolderInfo targetFolder;
         string sdest;
         string nsfFilePath;
         int fileCount;
         string PSTFilePath;
         string selectedStore;
-        int counting;
+        int stopping;
         int messageCount;
         string currentFile;
         StreamWriter logWriter;
-        private List<Mime> FileInfoList;
+        private List<Mime> MessageList;
         private List<clsMessageHeader> MessageHeaderList;
 
         private System.ComponentModel.IContainer components = null;
@@ -80,7 +80,7 @@ namespace MBOXtoNSFConverter
             whatToExport = RES.STR_LOTUSNSFTYPE;
             sdest = "";
             nsfFilePath = "";
-            FileInfoList = new List<Mime>();
+            MessageList = new List<Mime>();
             MessageHeaderList = new List<clsMessageHeader>();
             InitializeComponent();
         }
@@ -97,7 +97,7 @@ namespace MBOXtoNSFConverter
         {
             try
             {
-                counting = 0;
+                stopping = 0;
                 if (whatToExport != "" && btnExport.Text == RES.STR_EXPORT)
                 {
                     if (SoftwareAs != RES.STR_DEMOMODE)
@@ -176,7 +176,7 @@ namespace MBOXtoNSFConverter
                     {
                         if (item.TreeNode.Checked == true)
                         {
-                            FileInfoList = new List<Mime>();
+                            MessageList = new List<Mime>();
                             MessageHeaderList = new List<clsMessageHeader>();
                             PopulateFilesForChild(item);
                             string sourcePath = "";
@@ -221,7 +221,7 @@ namespace MBOXtoNSFConverter
                                         if (countfile > 0)
                                         {
                                             int counti = 0;
-                                            foreach (Mime fi in item.MessageList)
+                                            foreach (Mime message in item.MessageList)
                                             {
                                                 counti++;
                                                 if (SoftwareAs != RES.STR_DEMOMODE)
@@ -231,40 +231,40 @@ namespace MBOXtoNSFConverter
                                                         break;
                                                     }
                                                 }
-                                                if (counting == 1)
+                                                if (stopping == 1)
                                                 {
                                                     break;
                                                 }
 
                                                 try
                                                 {
-                                                    MimeEntity[] me = fi.MimeEntities;
+                                                    MimeEntity[] me = message.MimeEntities;
                                                     MapiMessage mapiMessage = new MapiMessage();
                                                     string subject = "";
                                                     if (me != null)
                                                     {
                                                         try
                                                         {
-                                                            GetMessageHeader(fi, mapiMessage);
-                                                            subject = fi.MainEntity.Subject;
+                                                            GetMessageHeader(message, mapiMessage);
+                                                            subject = message.MainEntity.Subject;
                                                             mapiMessage.SetMessageFlags(MapiMessageFlags.MSGFLAG_READ);
                                                         }
                                                         catch { }
 
-                                                        int attachSize = fi.Attachments.Length;
+                                                        int attachSize = message.Attachments.Length;
                                                         for (int ai = 0; ai < attachSize; ai++)
                                                         {
-                                                            if (fi.Attachments[ai].ContentDisposition_FileName != null)
+                                                            if (message.Attachments[ai].ContentDisposition_FileName != null)
                                                             {
                                                                 try
                                                                 {
-                                                                    mapiMessage.Attachments.Add(fi.Attachments[ai].ContentDisposition_FileName, fi.Attachments[ai].Data);
+                                                                    mapiMessage.Attachments.Add(message.Attachments[ai].ContentDisposition_FileName, message.Attachments[ai].Data);
                                                                 }
                                                                 catch
                                                                 {
                                                                     try
                                                                     {
-                                                                        mapiMessage.Attachments.Add(fi.Attachments[ai].ContentDisposition_FileName, fi.Attachments[ai].DataEncoded);
+                                                                        mapiMessage.Attachments.Add(message.Attachments[ai].ContentDisposition_FileName, message.Attachments[ai].DataEncoded);
                                                                     }
                                                                     catch { }
                                                                 }
@@ -272,33 +272,33 @@ namespace MBOXtoNSFConverter
                                                         }
                                                         try
                                                         {
-                                                            if (fi.BodyHtml != null)
+                                                            if (message.BodyHtml != null)
                                                             {
-                                                                mapiMessage.SetBodyContent(fi.BodyHtml, BodyContentType.Html);
+                                                                mapiMessage.SetBodyContent(message.BodyHtml, BodyContentType.Html);
                                                             }
-                                                            else if (fi.BodyText != null)
+                                                            else if (message.BodyText != null)
                                                             {
-                                                                if (fi.BodyText.Contains("<html>"))
+                                                                if (message.BodyText.Contains("<html>"))
                                                                 {
-                                                                    mapiMessage.SetBodyContent(fi.BodyText, BodyContentType.Rtf);
+                                                                    mapiMessage.SetBodyContent(message.BodyText, BodyContentType.Rtf);
                                                                 }
                                                                 else
                                                                 {
-                                                                    mapiMessage.SetBodyContent(fi.BodyText, BodyContentType.PlainText);
+                                                                    mapiMessage.SetBodyContent(message.BodyText, BodyContentType.PlainText);
                                                                 }
                                                             }
                                                             else
                                                             {
-                                                                int attachSize3 = fi.MimeEntities.Length;
+                                                                int entityCount = message.MimeEntities.Length;
 
-                                                                if (attachSize3 > 0)
+                                                                if (entityCount > 0)
                                                                 {
-                                                                    for (int ai1 = 0; ai1 < attachSize3; ai1++)
+                                                                    for (int ei = 0; ei < entityCount; ei++)
                                                                     {
-                                                                        MimeEntity aim = fi.MimeEntities[ai1];
-                                                                        if (aim.Data != null)
+                                                                        MimeEntity entity = message.MimeEntities[ei];
+                                                                        if (entity.Data != null)
                                                                         {
-                                                                            var data = aim.Data;
+                                                                            var data = entity.Data;
                                                                             mapiMessage.SetBodyContent(GetStringFromStream(data), BodyContentType.Rtf);
                                                                         }
                                                                     }
@@ -308,7 +308,7 @@ namespace MBOXtoNSFConverter
                                                         catch { }
                                                     }
 
-                                                    fld1.AddMessage(mapiMessage);
+                                                    targetFolder.AddMessage(mapiMessage);
 
                                                     if (lblLog.InvokeRequired)
                                                     {
@@ -429,7 +429,7 @@ namespace MBOXtoNSFConverter
                         {
                             if (item.TreeNode.Checked == true)
                             {
-                                FileInfoList = new List<Mime>();
+                                MessageList = new List<Mime>();
                                 MessageHeaderList = new List<clsMessageHeader>();
                                 PopulateFilesForChild(item);
                                 string sourcePath = "";
@@ -469,7 +469,7 @@ namespace MBOXtoNSFConverter
                                         if (countfile > 0)
                                         {
                                             int counti = 0;
-                                            foreach (var fi in item.MessageList)
+                                            foreach (var message in item.MessageList)
                                             {
                                                 counti++;
                                                 if (SoftwareAs != RES.STR_DEMOMODE)
@@ -479,7 +479,7 @@ namespace MBOXtoNSFConverter
                                                         break;
                                                     }
                                                 }
-                                                if (counting == 1)
+                                                if (stopping == 1)
                                                 {
                                                     break;
                                                 }
@@ -492,43 +492,43 @@ namespace MBOXtoNSFConverter
                                                     System.IO.Path.GetTempPath();
                                                     string text = "";
                                                     string content = "";
-                                                    MimeEntity[] me = fi.MimeEntities;
+                                                    MimeEntity[] me = message.MimeEntities;
 
                                                     string subject = "";
                                                     if (me != null)
                                                     {
                                                         try
                                                         {
-                                                            if (fi.BodyHtml != null)
+                                                            if (message.BodyHtml != null)
                                                             {
-                                                                content = fi.BodyHtml;
+                                                                content = message.BodyHtml;
                                                                 text = RES.STR_FOLDERTYPEINLINE;
                                                             }
-                                                            else if (fi.BodyText != null)
+                                                            else if (message.BodyText != null)
                                                             {
-                                                                if (fi.BodyText.Contains("<html>"))
+                                                                if (message.BodyText.Contains("<html>"))
                                                                 {
-                                                                    content = fi.BodyText;
+                                                                    content = message.BodyText;
                                                                     text = RES.STR_FOLDERTYPEINLINE;
                                                                 }
                                                                 else
                                                                 {
-                                                                    content = fi.BodyText;
+                                                                    content = message.BodyText;
                                                                     text = RES.STR_FOLDERTYPETEXTPLAIN;
                                                                 }
                                                             }
                                                             else
                                                             {
-                                                                int attachSize3 = fi.MimeEntities.Length;
+                                                                int entityCount = message.MimeEntities.Length;
 
-                                                                if (attachSize3 > 0)
+                                                                if (entityCount > 0)
                                                                 {
-                                                                    for (int ai1 = 0; ai1 < attachSize3; ai1++)
+                                                                    for (int ei = 0; ei < entityCount; ei++)
                                                                     {
-                                                                        MimeEntity aim = fi.MimeEntities[ai1];
-                                                                        if (aim.Data != null)
+                                                                        MimeEntity entity = message.MimeEntities[ei];
+                                                                        if (entity.Data != null)
                                                                         {
-                                                                            var data = aim.Data;
+                                                                            var data = entity.Data;
                                                                             content = GetStringFromStream(data);
                                                                             text = RES.STR_FOLDERTYPETEXTPLAIN;
                                                                         }
@@ -539,8 +539,8 @@ namespace MBOXtoNSFConverter
                                                         catch { }
                                                     }
 
-                                                    int me1 = me.Length;
-                                                    for (int u = 0; u < me1; u++)
+                                                    int meSize = me.Length;
+                                                    for (int u = 0; u < meSize; u++)
                                                     {
                                                         if (me[u].From != null)
                                                         {
@@ -653,27 +653,27 @@ namespace MBOXtoNSFConverter
 
                                                     NotesMIMEEntity MIMEBody = newDoc.CreateMIMEEntity("Body");
 
-                                                    NotesMIMEHeader MIMEsubject
+                                                    NotesMIMEHeader MIMEHeader
 
                                                     = MIMEBody.CreateHeader("Subject");
-                                                    MIMEsubject.SetHeaderVal(subject);
+                                                    MIMEHeader.SetHeaderVal(subject);
 
-                                                    MIMEsubject = MIMEBody.CreateHeader("To");
-                                                    MIMEsubject.SetHeaderVal(strToMsg);
+                                                    MIMEHeader = MIMEBody.CreateHeader("To");
+                                                    MIMEHeader.SetHeaderVal(strToMsg);
 
-                                                    MIMEsubject = MIMEBody.CreateHeader("Cc");
+                                                    MIMEHeader = MIMEBody.CreateHeader("Cc");
 
-                                                    MIMEsubject.SetHeaderVal(strCCMsg);
+                                                    MIMEHeader.SetHeaderVal(strCCMsg);
 
-                                                    MIMEsubject = MIMEBody.CreateHeader("BCC");
+                                                    MIMEHeader = MIMEBody.CreateHeader("BCC");
 
-                                                    MIMEsubject.SetHeaderVal(strBCCMsg);
+                                                    MIMEHeader.SetHeaderVal(strBCCMsg);
 
-                                                    MIMEsubject = MIMEBody.CreateHeader("From");
+                                                    MIMEHeader = MIMEBody.CreateHeader("From");
 
-                                                    MIMEsubject.SetHeaderVal(strFromMsg);
+                                                    MIMEHeader.SetHeaderVal(strFromMsg);
 
-                                                    newDoc.ReplaceItemValue("PostedDate", fi.MainEntity.Date);
+                                                    newDoc.ReplaceItemValue("PostedDate", message.MainEntity.Date);
                                                     strm.WriteText(content, EOL_TYPE.EOL_PLATFORM);
                                                     MIME_ENCODING enc;
                                                     enc = default(MIME_ENCODING);
@@ -689,21 +689,21 @@ namespace MBOXtoNSFConverter
 
                                                     strm.Close();
 
-                                                    int attachSize = fi.Attachments.Length;
+                                                    int attachSize = message.Attachments.Length;
                                                     for (int t = 0; t < attachSize; t++)
                                                     {
                                                         NotesRichTextItem rtNote = newDoc.CreateRichTextItem("Body2");
 
-                                                        if (fi.Attachments[t].ContentDisposition_FileName != null)
+                                                        if (message.Attachments[t].ContentDisposition_FileName != null)
                                                         {
-                                                            var name = fi.Attachments[t].ContentDisposition_FileName.ToString();
+                                                            var name = message.Attachments[t].ContentDisposition_FileName.ToString();
                                                             name = name.Replace("\t", "");
                                                             name = name.Substring(name.LastIndexOfAny(new[] { '\\', '/', ':' }) + 1);
                                                             string filename = tempPath + name;
 
                                                             try
                                                             {
-                                                                ByteArrayToFile(filename, fi.Attachments[t].Data);
+                                                                ByteArrayToFile(filename, message.Attachments[t].Data);
 
                                                                 rtNote.EmbedObject(EMBED_TYPE.EMBED_ATTACHMENT, "", filename, "Body2");
                                                             }
@@ -711,7 +711,7 @@ namespace MBOXtoNSFConverter
                                                             {
                                                                 try
                                                                 {
-                                                                    ByteArrayToFile(filename, fi.Attachments[t].DataEncoded);
+                                                                    ByteArrayToFile(filename, message.Attachments[t].DataEncoded);
 
                                                                     rtNote.EmbedObject(EMBED_TYPE.EMBED_ATTACHMENT, "", filename, "Body2");
                                                                 }
@@ -776,7 +776,7 @@ namespace MBOXtoNSFConverter
                     {
                         if (item.TreeNode.Checked == true)
                         {
-                            FileInfoList = new List<Mime>();
+                            MessageList = new List<Mime>();
                             MessageHeaderList = new List<clsMessageHeader>();
                             PopulateFilesForChild(item);
                             string sourcePath = "";
@@ -821,7 +821,7 @@ namespace MBOXtoNSFConverter
                                         if (countfile > 0)
                                         {
                                             int counti = 0;
-                                            foreach (var fi in item.MessageList)
+                                            foreach (var message in item.MessageList)
                                             {
                                                 counti++;
                                                 if (SoftwareAs != RES.STR_DEMOMODE)
@@ -831,13 +831,13 @@ namespace MBOXtoNSFConverter
                                                         break;
                                                     }
                                                 }
-                                                if (counting == 1)
+                                                if (stopping == 1)
                                                 {
                                                     break;
                                                 }
                                                 try
                                                 {
-                                                    MimeEntity[] me = fi.MimeEntities;
+                                                    MimeEntity[] me = message.MimeEntities;
 
                                                     MapiMessage mapiMessage = new MapiMessage();
                                                     string subject = "";
@@ -845,25 +845,25 @@ namespace MBOXtoNSFConverter
                                                     {
                                                         try
                                                         {
-                                                            GetMessageHeader(fi, mapiMessage);
-                                                            subject = fi.MainEntity.Subject;
+                                                            GetMessageHeader(message, mapiMessage);
+                                                            subject = message.MainEntity.Subject;
                                                             mapiMessage.SetMessageFlags(MapiMessageFlags.MSGFLAG_READ);
                                                         }
                                                         catch { }
-                                                        int attachSize = fi.Attachments.Length;
+                                                        int attachSize = message.Attachments.Length;
                                                         for (int ai = 0; ai < attachSize; ai++)
                                                         {
-                                                            if (fi.Attachments[ai].ContentDisposition_FileName != null)
+                                                            if (message.Attachments[ai].ContentDisposition_FileName != null)
                                                             {
                                                                 try
                                                                 {
-                                                                    mapiMessage.Attachments.Add(fi.Attachments[ai].ContentDisposition_FileName, fi.Attachments[ai].Data);
+                                                                    mapiMessage.Attachments.Add(message.Attachments[ai].ContentDisposition_FileName, message.Attachments[ai].Data);
                                                                 }
                                                                 catch
                                                                 {
                                                                     try
                                                                     {
-                                                                        mapiMessage.Attachments.Add(fi.Attachments[ai].ContentDisposition_FileName, fi.Attachments[ai].DataEncoded);
+                                                                        mapiMessage.Attachments.Add(message.Attachments[ai].ContentDisposition_FileName, message.Attachments[ai].DataEncoded);
                                                                     }
                                                                     catch { }
                                                                 }
@@ -872,33 +872,33 @@ namespace MBOXtoNSFConverter
 
                                                         try
                                                         {
-                                                            if (fi.BodyHtml != null)
+                                                            if (message.BodyHtml != null)
                                                             {
-                                                                mapiMessage.SetBodyContent(fi.BodyHtml, BodyContentType.Html);
+                                                                mapiMessage.SetBodyContent(message.BodyHtml, BodyContentType.Html);
                                                             }
-                                                            else if (fi.BodyText != null)
+                                                            else if (message.BodyText != null)
                                                             {
-                                                                if (fi.BodyText.Contains("<html>"))
+                                                                if (message.BodyText.Contains("<html>"))
                                                                 {
-                                                                    mapiMessage.SetBodyContent(fi.BodyText, BodyContentType.Rtf);
+                                                                    mapiMessage.SetBodyContent(message.BodyText, BodyContentType.Rtf);
                                                                 }
                                                                 else
                                                                 {
-                                                                    mapiMessage.SetBodyContent(fi.BodyText, BodyContentType.PlainText);
+                                                                    mapiMessage.SetBodyContent(message.BodyText, BodyContentType.PlainText);
                                                                 }
                                                             }
                                                             else
                                                             {
-                                                                int attachSize3 = fi.MimeEntities.Length;
+                                                                int entityCount = message.MimeEntities.Length;
 
-                                                                if (attachSize3 > 0)
+                                                                if (entityCount > 0)
                                                                 {
-                                                                    for (int ai1 = 0; ai1 < attachSize3; ai1++)
+                                                                    for (int ei = 0; ei < entityCount; ei++)
                                                                     {
-                                                                        MimeEntity aim = fi.MimeEntities[ai1];
-                                                                        if (aim.Data != null)
+                                                                        MimeEntity entity = message.MimeEntities[ei];
+                                                                        if (entity.Data != null)
                                                                         {
-                                                                            var data = aim.Data;
+                                                                            var data = entity.Data;
                                                                             mapiMessage.SetBodyContent(GetStringFromStream(data), BodyContentType.Rtf);
                                                                         }
                                                                     }
@@ -945,7 +945,7 @@ namespace MBOXtoNSFConverter
                     {
                         if (item.TreeNode.Checked == true)
                         {
-                            FileInfoList = new List<Mime>();
+                            MessageList = new List<Mime>();
                             MessageHeaderList = new List<clsMessageHeader>();
                             PopulateFilesForChild(item);
                             string sourcePath = "";
@@ -990,7 +990,7 @@ namespace MBOXtoNSFConverter
                                         if (countfile > 0)
                                         {
                                             int counti = 0;
-                                            foreach (var fi in item.MessageList)
+                                            foreach (var message in item.MessageList)
                                             {
                                                 counti++;
                                                 if (SoftwareAs != RES.STR_DEMOMODE)
@@ -1000,13 +1000,13 @@ namespace MBOXtoNSFConverter
                                                         break;
                                                     }
                                                 }
-                                                if (counting == 1)
+                                                if (stopping == 1)
                                                 {
                                                     break;
                                                 }
                                                 try
                                                 {
-                                                    MimeEntity[] me = fi.MimeEntities;
+                                                    MimeEntity[] me = message.MimeEntities;
 
                                                     MapiMessage mapiMessage = new MapiMessage();
                                                     string subject = "";
@@ -1014,25 +1014,25 @@ namespace MBOXtoNSFConverter
                                                     {
                                                         try
                                                         {
-                                                            GetMessageHeader(fi, mapiMessage);
-                                                            subject = fi.MainEntity.Subject;
+                                                            GetMessageHeader(message, mapiMessage);
+                                                            subject = message.MainEntity.Subject;
                                                             mapiMessage.SetMessageFlags(MapiMessageFlags.MSGFLAG_READ);
                                                         }
                                                         catch { }
-                                                        int attachSize = fi.Attachments.Length;
+                                                        int attachSize = message.Attachments.Length;
                                                         for (int ai = 0; ai < attachSize; ai++)
                                                         {
-                                                            if (fi.Attachments[ai].ContentDisposition_FileName != null)
+                                                            if (message.Attachments[ai].ContentDisposition_FileName != null)
                                                             {
                                                                 try
                                                                 {
-                                                                    mapiMessage.Attachments.Add(fi.Attachments[ai].ContentDisposition_FileName, fi.Attachments[ai].Data);
+                                                                    mapiMessage.Attachments.Add(message.Attachments[ai].ContentDisposition_FileName, message.Attachments[ai].Data);
                                                                 }
                                                                 catch
                                                                 {
                                                                     try
                                                                     {
-                                                                        mapiMessage.Attachments.Add(fi.Attachments[ai].ContentDisposition_FileName, fi.Attachments[ai].DataEncoded);
+                                                                        mapiMessage.Attachments.Add(message.Attachments[ai].ContentDisposition_FileName, message.Attachments[ai].DataEncoded);
                                                                     }
                                                                     catch { }
                                                                 }
@@ -1041,33 +1041,33 @@ namespace MBOXtoNSFConverter
 
                                                         try
                                                         {
-                                                            if (fi.BodyHtml != null)
+                                                            if (message.BodyHtml != null)
                                                             {
-                                                                mapiMessage.SetBodyContent(fi.BodyHtml, BodyContentType.Html);
+                                                                mapiMessage.SetBodyContent(message.BodyHtml, BodyContentType.Html);
                                                             }
-                                                            else if (fi.BodyText != null)
+                                                            else if (message.BodyText != null)
                                                             {
-                                                                if (fi.BodyText.Contains("<html>"))
+                                                                if (message.BodyText.Contains("<html>"))
                                                                 {
-                                                                    mapiMessage.SetBodyContent(fi.BodyText, BodyContentType.Rtf);
+                                                                    mapiMessage.SetBodyContent(message.BodyText, BodyContentType.Rtf);
                                                                 }
                                                                 else
                                                                 {
-                                                                    mapiMessage.SetBodyContent(fi.BodyText, BodyContentType.PlainText);
+                                                                    mapiMessage.SetBodyContent(message.BodyText, BodyContentType.PlainText);
                                                                 }
                                                             }
                                                             else
                                                             {
-                                                                int attachSize3 = fi.MimeEntities.Length;
+                                                                int entityCount = message.MimeEntities.Length;
 
-                                                                if (attachSize3 > 0)
+                                                                if (entityCount > 0)
                                                                 {
-                                                                    for (int ai1 = 0; ai1 < attachSize3; ai1++)
+                                                                    for (int ei = 0; ei < entityCount; ei++)
                                                                     {
-                                                                        MimeEntity aim = fi.MimeEntities[ai1];
-                                                                        if (aim.Data != null)
+                                                                        MimeEntity entity = message.MimeEntities[ei];
+                                                                        if (entity.Data != null)
                                                                         {
-                                                                            var data = aim.Data;
+                                                                            var data = entity.Data;
                                                                             mapiMessage.SetBodyContent(GetStringFromStream(data), BodyContentType.Rtf);
                                                                         }
                                                                     }
@@ -1114,7 +1114,7 @@ namespace MBOXtoNSFConverter
                     {
                         if (item.TreeNode.Checked == true)
                         {
-                            FileInfoList = new List<Mime>();
+                            MessageList = new List<Mime>();
                             MessageHeaderList = new List<clsMessageHeader>();
                             PopulateFilesForChild(item);
                             string sourcePath = "";
@@ -1162,7 +1162,7 @@ namespace MBOXtoNSFConverter
                                         if (countfile > 0)
                                         {
                                             int counti = 0;
-                                            foreach (var fi in item.MessageList)
+                                            foreach (var message in item.MessageList)
                                             {
                                                 counti++;
                                                 if (SoftwareAs != RES.STR_DEMOMODE)
@@ -1172,13 +1172,13 @@ namespace MBOXtoNSFConverter
                                                         break;
                                                     }
                                                 }
-                                                if (counting == 1)
+                                                if (stopping == 1)
                                                 {
                                                     break;
                                                 }
                                                 try
                                                 {
-                                                    MimeEntity[] me = fi.MimeEntities;
+                                                    MimeEntity[] me = message.MimeEntities;
 
                                                     MapiMessage mapiMessage = new MapiMessage();
                                                     string subject = "";
@@ -1186,25 +1186,25 @@ namespace MBOXtoNSFConverter
                                                     {
                                                         try
                                                         {
-                                                            GetMessageHeader(fi, mapiMessage);
-                                                            subject = fi.MainEntity.Subject;
+                                                            GetMessageHeader(message, mapiMessage);
+                                                            subject = message.MainEntity.Subject;
                                                             mapiMessage.SetMessageFlags(MapiMessageFlags.MSGFLAG_READ);
                                                         }
                                                         catch { }
-                                                        int attachSize = fi.Attachments.Length;
+                                                        int attachSize = message.Attachments.Length;
                                                         for (int ai = 0; ai < attachSize; ai++)
                                                         {
-                                                            if (fi.Attachments[ai].ContentDisposition_FileName != null)
+                                                            if (message.Attachments[ai].ContentDisposition_FileName != null)
                                                             {
                                                                 try
                                                                 {
-                                                                    mapiMessage.Attachments.Add(fi.Attachments[ai].ContentDisposition_FileName, fi.Attachments[ai].Data);
+                                                                    mapiMessage.Attachments.Add(message.Attachments[ai].ContentDisposition_FileName, message.Attachments[ai].Data);
                                                                 }
                                                                 catch
                                                                 {
                                                                     try
                                                                     {
-                                                                        mapiMessage.Attachments.Add(fi.Attachments[ai].ContentDisposition_FileName, fi.Attachments[ai].DataEncoded);
+                                                                        mapiMessage.Attachments.Add(message.Attachments[ai].ContentDisposition_FileName, message.Attachments[ai].DataEncoded);
                                                                     }
                                                                     catch { }
                                                                 }
@@ -1213,33 +1213,33 @@ namespace MBOXtoNSFConverter
 
                                                         try
                                                         {
-                                                            if (fi.BodyHtml != null)
+                                                            if (message.BodyHtml != null)
                                                             {
-                                                                mapiMessage.SetBodyContent(fi.BodyHtml, BodyContentType.Html);
+                                                                mapiMessage.SetBodyContent(message.BodyHtml, BodyContentType.Html);
                                                             }
-                                                            else if (fi.BodyText != null)
+                                                            else if (message.BodyText != null)
                                                             {
-                                                                if (fi.BodyText.Contains("<html>"))
+                                                                if (message.BodyText.Contains("<html>"))
                                                                 {
-                                                                    mapiMessage.SetBodyContent(fi.BodyText, BodyContentType.Rtf);
+                                                                    mapiMessage.SetBodyContent(message.BodyText, BodyContentType.Rtf);
                                                                 }
                                                                 else
                                                                 {
-                                                                    mapiMessage.SetBodyContent(fi.BodyText, BodyContentType.PlainText);
+                                                                    mapiMessage.SetBodyContent(message.BodyText, BodyContentType.PlainText);
                                                                 }
                                                             }
                                                             else
                                                             {
-                                                                int attachSize3 = fi.MimeEntities.Length;
+                                                                int entityCount = message.MimeEntities.Length;
 
-                                                                if (attachSize3 > 0)
+                                                                if (entityCount > 0)
                                                                 {
-                                                                    for (int ai1 = 0; ai1 < attachSize3; ai1++)
+                                                                    for (int ei = 0; ei < entityCount; ei++)
                                                                     {
-                                                                        MimeEntity aim = fi.MimeEntities[ai1];
-                                                                        if (aim.Data != null)
+                                                                        MimeEntity entity = message.MimeEntities[ei];
+                                                                        if (entity.Data != null)
                                                                         {
-                                                                            var data = aim.Data;
+                                                                            var data = entity.Data;
                                                                             mapiMessage.SetBodyContent(GetStringFromStream(data), BodyContentType.Rtf);
                                                                         }
                                                                     }
@@ -1281,7 +1281,7 @@ namespace MBOXtoNSFConverter
                     }
                 }
 
-                if (counting == 1)
+                if (stopping == 1)
                 {
                     ReleaseStore();
                     return;
@@ -1352,15 +1352,15 @@ namespace MBOXtoNSFConverter
 
             if (File.Exists(s))
             {
-                string sdome;
+                string timeStamp;
                 DateTime dt = DateTime.Now;
-                sdome = dt.ToString();
-                sdome = sdome.Replace("-", "");
-                sdome = sdome.Replace(@"\", "");
-                sdome = sdome.Replace(RES.STR_DATESEPARATOR, "");
-                sdome = sdome.Replace(@":", "");
+                timeStamp = dt.ToString();
+                timeStamp = timeStamp.Replace("-", "");
+                timeStamp = timeStamp.Replace(@"\", "");
+                timeStamp = timeStamp.Replace(RES.STR_DATESEPARATOR, "");
+                timeStamp = timeStamp.Replace(@":", "");
                 s = sdest + Path.DirectorySeparatorChar + DestinationStoreName +
-                    sdome + suffix + RES.STR_NSFEXT;
+                    timeStamp + suffix + RES.STR_NSFEXT;
             }
             return s;
         }
@@ -1554,12 +1554,12 @@ namespace MBOXtoNSFConverter
                         }
                     }
                 }
-                fld1 = parent;
+                targetFolder = parent;
             }
             catch
             {
             }
-            return fld1.RetrieveFullPath();
+            return targetFolder.RetrieveFullPath();
         }
 
         public string AddFolder(string folderPath, string FolderType)
@@ -2149,15 +2149,15 @@ namespace MBOXtoNSFConverter
 
             if (File.Exists(s))
             {
-                string sdome;
+                string timeStamp;
                 DateTime dt = DateTime.Now;
-                sdome = dt.ToString();
-                sdome = sdome.Replace("-", "");
-                sdome = sdome.Replace(@"\", "");
-                sdome = sdome.Replace("/", "");
-                sdome = sdome.Replace(@":", "");
+                timeStamp = dt.ToString();
+                timeStamp = timeStamp.Replace("-", "");
+                timeStamp = timeStamp.Replace(@"\", "");
+                timeStamp = timeStamp.Replace("/", "");
+                timeStamp = timeStamp.Replace(@":", "");
                 s = sdest + Path.DirectorySeparatorChar + DestinationStoreName +
-                    sdome + RES.STR_FOLDERTYPEPERSONALDATAFILE;
+                    timeStamp + RES.STR_FOLDERTYPEPERSONALDATAFILE;
             }
             return s;
         }
@@ -2191,7 +2191,7 @@ namespace MBOXtoNSFConverter
         {
             if (MessageBox.Show(RES.STR_STOPCONVERTING, RES.STR_STOPPINGCONVERTATION, MessageBoxButtons.YesNo) == DialogResult.Yes)
             {
-                counting = 1;
+                stopping = 1;
                 try
                 {
                     if (workerThread.ThreadState.ToString() == System.Threading.ThreadState.Running.ToString())
@@ -2213,7 +2213,7 @@ namespace MBOXtoNSFConverter
 
         private void ExportOSTtoPSTData_FormClosing(object sender, FormClosingEventArgs e)
         {
-            counting = 1;
+            stopping = 1;
             try
             {
                 if (workerThread.ThreadState.ToString() == System.Threading.ThreadState.Running.ToString())
@@ -2294,12 +2294,12 @@ namespace MBOXtoNSFConverter
                                 {
                                     try
                                     {
-                                        Mime fi = new Mime();
-                                        fi = Mime.Parse(df.FullName);
+                                        Mime message = new Mime();
+                                        message = Mime.Parse(df.FullName);
 
-                                        FileInfoList.Add(fi);
+                                        MessageList.Add(message);
 
-                                        clsMessageHeader xnewInfo = new clsMessageHeader();
+                                        clsMessageHeader messageHeader = new clsMessageHeader();
 
                                         string senderEmail = "";
                                         string cCMail = "";
@@ -2307,12 +2307,12 @@ namespace MBOXtoNSFConverter
                                         string subject = "";
                                         string toMail = "";
                                         string date = "";
-                                        MimeEntity[] me = fi.MimeEntities;
+                                        MimeEntity[] me = message.MimeEntities;
 
                                         if (me != null)
                                         {
-                                            int attachSize = me.Length;
-                                            for (int ai = 0; ai < attachSize; ai++)
+                                            int meSize = me.Length;
+                                            for (int ai = 0; ai < meSize; ai++)
                                             {
                                                 if (me[ai].From != null)
                                                 {
@@ -2416,22 +2416,22 @@ namespace MBOXtoNSFConverter
                                                 }
                                             }
                                             // For Date
-                                            date = fi.MainEntity.Date.ToString();
+                                            date = message.MainEntity.Date.ToString();
                                         }
-                                        xnewInfo.Att = false;
-                                        int attachSize4 = fi.Attachments.Length;
-                                        for (int ai4 = 0; ai4 < attachSize4; ai4++)
+                                        messageHeader.Att = false;
+                                        int attachSize = message.Attachments.Length;
+                                        for (int ai = 0; ai < attachSize; ai++)
                                         {
-                                            if (fi.Attachments[ai4].ContentDisposition_FileName != null)
+                                            if (message.Attachments[ai].ContentDisposition_FileName != null)
                                             {
-                                                xnewInfo.Att = true;
+                                                messageHeader.Att = true;
                                             }
                                         }
-                                        xnewInfo.no = idccount;
-                                        xnewInfo.Date = date.ToString();
-                                        xnewInfo.From = senderEmail;
-                                        xnewInfo.Subject = subject;
-                                        MessageHeaderList.Add(xnewInfo);
+                                        messageHeader.no = idccount;
+                                        messageHeader.Date = date.ToString();
+                                        messageHeader.From = senderEmail;
+                                        messageHeader.Subject = subject;
+                                        MessageHeaderList.Add(messageHeader);
                                         idccount++;
 
                                         if (lnkMailFolder.InvokeRequired)
@@ -2452,7 +2452,7 @@ namespace MBOXtoNSFConverter
                                 }
                             }
                         }
-                        cFolderInfo.MessageList = FileInfoList;
+                        cFolderInfo.MessageList = MessageList;
                         cFolderInfo.MessageHeaderList = MessageHeaderList;
                     }
                 }
@@ -2478,7 +2478,7 @@ namespace MBOXtoNSFConverter
                     Directory.CreateDirectory(tempFolder);
                     StringBuilder messageBuilder = new StringBuilder();
                     int messageIndex = 0;
-                    clsMessageHeader xnewInfo = null;
+                    clsMessageHeader messageHeader = null;
                     while (!reader.EndOfStream)
                     {
                         line = reader.ReadLine();
@@ -2494,11 +2494,11 @@ namespace MBOXtoNSFConverter
                             string bCCMail = "";
                             string subject = "";
                             string date = "";
-                            Mime fi = new Mime();
-                            fi = Mime.Parse(emlFile);
-                            FileInfoList.Add(fi);
-                            xnewInfo = new clsMessageHeader();
-                            MimeEntity[] me = fi.MimeEntities;
+                            Mime message = new Mime();
+                            message = Mime.Parse(emlFile);
+                            MessageList.Add(message);
+                            messageHeader = new clsMessageHeader();
+                            MimeEntity[] me = message.MimeEntities;
                             if (me != null)
                             {
                                 int meSize = me.Length;
@@ -2590,15 +2590,15 @@ namespace MBOXtoNSFConverter
                                                         MailboxAddress ma = (MailboxAddress)al[j];
                                                         if (ma != null)
                                                         {
-                                                            string tempo = ma.MailboxString;
-                                                            tempo = tempo.Replace("[], ", "");
+                                                            string mailbox = ma.MailboxString;
+                                                            mailbox = mailbox.Replace("[], ", "");
                                                             if (al.Count == 1)
                                                             {
-                                                                toMail = tempo;
+                                                                toMail = mailbox;
                                                             }
                                                             else
                                                             {
-                                                                toMail = toMail + tempo + ";";
+                                                                toMail = toMail + mailbox + ";";
                                                             }
                                                         }
                                                     }
@@ -2614,26 +2614,26 @@ namespace MBOXtoNSFConverter
                                         subject = me[ai].Subject;
                                     }
                                 }
-                                date = fi.MainEntity.Date.ToString();
+                                date = message.MainEntity.Date.ToString();
                                 if (date.ToString() == default(DateTime).ToString())
                                 {
                                     date = GetDateFromText(messageText).ToString();
                                 }
                             }
-                            xnewInfo.Att = false;
-                            int attachSize4 = fi.Attachments.Length;
-                            for (int ai4 = 0; ai4 < attachSize4; ai4++)
+                            messageHeader.Att = false;
+                            int attachSize = message.Attachments.Length;
+                            for (int ai = 0; ai < attachSize; ai++)
                             {
-                                if (fi.Attachments[ai4].ContentDisposition_FileName != null || fi.Attachments[ai4].ContentType_Name != null)
+                                if (message.Attachments[ai].ContentDisposition_FileName != null || message.Attachments[ai].ContentType_Name != null)
                                 {
-                                    xnewInfo.Att = true;
+                                    messageHeader.Att = true;
                                 }
                             }
-                            xnewInfo.no = messageIndex;
-                            xnewInfo.Date = date.ToString();
-                            xnewInfo.From = senderEmail;
-                            xnewInfo.Subject = subject;
-                            MessageHeaderList.Add(xnewInfo);
+                            messageHeader.no = messageIndex;
+                            messageHeader.Date = date.ToString();
+                            messageHeader.From = senderEmail;
+                            messageHeader.Subject = subject;
+                            MessageHeaderList.Add(messageHeader);
 
                             if (lnkMailFolder.InvokeRequired)
                             {
@@ -2656,13 +2656,13 @@ namespace MBOXtoNSFConverter
                         }
                         firstLine = false;
                     }
-                    cFolderInfo.MessageList = FileInfoList;
+                    cFolderInfo.MessageList = MessageList;
                     cFolderInfo.MessageHeaderList = MessageHeaderList;
                 }
             }
             catch (Exception ex)
             {
-                if (counting == 0)
+                if (stopping == 0)
                     MessageBox.Show(ex.Message);
             }
         }
