@@ -1658,7 +1658,7 @@ namespace MBOXtoNSFConverter
            string mailAttach, string mailFrom, string mailTo, string mailCc, string mailBcc, string recipDate,
            string subject)
         {
-            string attachment1Name = "";
+            string attachmentName = "";
             try
             {
                 // Initialize main entity
@@ -1671,26 +1671,26 @@ namespace MBOXtoNSFConverter
                 {
                     try
                     {
-                        string[] tto = System.Text.RegularExpressions.Regex.Split(mailTo, @";");
-                        foreach (string toMail in tto)
+                        string[] addresses = System.Text.RegularExpressions.Regex.Split(mailTo, @";");
+                        foreach (string address in addresses)
                         {
-                            if (toMail != "")
+                            if (address != "")
                             {
-                                string[] toSplit = System.Text.RegularExpressions.Regex.Split(toMail, @":");
+                                string[] parts = System.Text.RegularExpressions.Regex.Split(address, @":");
                                 int lenSplit = 0;
                                 string newMail = "";
                                 string newMailTo1 = "";
-                                lenSplit = toSplit.Length;
+                                lenSplit = parts.Length;
                                 if (lenSplit == 1)
                                 {
-                                    me.To.Add(new MailboxAddress(toMail));
+                                    me.To.Add(new MailboxAddress(address));
                                 }
                                 else
                                 {
                                     if (lenSplit > 1)
                                     {
-                                        newMail = toSplit[0];
-                                        newMailTo1 = toSplit[1];
+                                        newMail = parts[0];
+                                        newMailTo1 = parts[1];
                                         // For replacing apostrophe
                                         var newMailTo = newMailTo1.Replace(@"""", " ");
                                         newMailTo1 = newMailTo;
@@ -1715,17 +1715,17 @@ namespace MBOXtoNSFConverter
                     {
                         me.From = new AddressList();
                         mailFrom.Trim();
-                        string[] ffrom = System.Text.RegularExpressions.Regex.Split(mailFrom, @";");
-                        foreach (string frommail in ffrom)
+                        string[] addresses = System.Text.RegularExpressions.Regex.Split(mailFrom, @";");
+                        foreach (string address in addresses)
                         {
-                            if (frommail != "")
+                            if (address != "")
                             {
-                                string[] tosSplit = System.Text.RegularExpressions.Regex.Split(frommail, @":");
+                                string[] parts = System.Text.RegularExpressions.Regex.Split(address, @":");
                                 int lenSplit = 0;
-                                lenSplit = tosSplit.Length;
+                                lenSplit = parts.Length;
                                 if (lenSplit == 1)
                                 {
-                                    me.From.Add(new MailboxAddress(frommail));
+                                    me.From.Add(new MailboxAddress(address));
                                 }
                                 else
                                 {
@@ -1733,8 +1733,8 @@ namespace MBOXtoNSFConverter
                                     string newMailTo1 = "";
                                     if (lenSplit > 1)
                                     {
-                                        newMail = tosSplit[0];
-                                        newMailTo1 = tosSplit[1];
+                                        newMail = parts[0];
+                                        newMailTo1 = parts[1];
                                         // For replacing apostrophe
                                         var newMailTo = newMailTo1.Replace(@"""", " ");
                                         newMailTo1 = newMailTo;
@@ -1759,17 +1759,17 @@ namespace MBOXtoNSFConverter
                     {
                         me.Cc = new AddressList();
                         mailCc.Trim();
-                        string[] ffrom = System.Text.RegularExpressions.Regex.Split(mailCc, @";");
-                        foreach (string frommail in ffrom)
+                        string[] addresses = System.Text.RegularExpressions.Regex.Split(mailCc, @";");
+                        foreach (string address in addresses)
                         {
-                            if (frommail != "")
+                            if (address != "")
                             {
-                                string[] tosSplit = System.Text.RegularExpressions.Regex.Split(frommail, @":");
+                                string[] parts = System.Text.RegularExpressions.Regex.Split(address, @":");
                                 int lenSplit = 0;
-                                lenSplit = tosSplit.Length;
+                                lenSplit = parts.Length;
                                 if (lenSplit == 1)
                                 {
-                                    me.Cc.Add(new MailboxAddress(frommail));
+                                    me.Cc.Add(new MailboxAddress(address));
                                 }
                                 else
                                 {
@@ -1778,8 +1778,8 @@ namespace MBOXtoNSFConverter
 
                                     if (lenSplit > 1)
                                     {
-                                        newMail = tosSplit[0];
-                                        newMailTo1 = tosSplit[1];
+                                        newMail = parts[0];
+                                        newMailTo1 = parts[1];
                                         // For replacing apostrophe
                                         var newMailTo = newMailTo1.Replace(@"""", " ");
                                         newMailTo1 = newMailTo;
@@ -1804,17 +1804,17 @@ namespace MBOXtoNSFConverter
                     {
                         me.Bcc = new AddressList();
                         mailBcc.Trim();
-                        string[] ffrom = System.Text.RegularExpressions.Regex.Split(mailBcc, @";");
-                        foreach (string frommail in ffrom)
+                        string[] addresses = System.Text.RegularExpressions.Regex.Split(mailBcc, @";");
+                        foreach (string address in addresses)
                         {
-                            if (frommail != "")
+                            if (address != "")
                             {
-                                string[] tosSplit = System.Text.RegularExpressions.Regex.Split(frommail, @":");
+                                string[] parts = System.Text.RegularExpressions.Regex.Split(address, @":");
                                 int lenSplit = 0;
-                                lenSplit = tosSplit.Length;
+                                lenSplit = parts.Length;
                                 if (lenSplit == 1)
                                 {
-                                    me.Bcc.Add(new MailboxAddress(frommail));
+                                    me.Bcc.Add(new MailboxAddress(address));
                                 }
                                 else
                                 {
@@ -1823,8 +1823,8 @@ namespace MBOXtoNSFConverter
 
                                     if (lenSplit > 1)
                                     {
-                                        newMail = tosSplit[0];
-                                        newMailTo1 = tosSplit[1];
+                                        newMail = parts[0];
+                                        newMailTo1 = parts[1];
                                         // For replacing apostrophe
                                         var newMailTo = newMailTo1.Replace(@"""", " ");
                                         newMailTo1 = newMailTo;
@@ -1868,19 +1868,19 @@ namespace MBOXtoNSFConverter
 
                     if (mailAttach != "")
                     {
-                        string[] attach1 = System.Text.RegularExpressions.Regex.Split(mailAttach, @";");
+                        string[] attachments = System.Text.RegularExpressions.Regex.Split(mailAttach, @";");
 
-                        foreach (string attach in attach1)
+                        foreach (string attach in attachments)
                         {
                             if (attach != "")
                             {
-                                attachment1Name = System.IO.Path.GetFileName(attach);
-                                MimeEntity attchment1 = me.ChildEntities.Add();
-                                attchment1.ContentType = MediaType_enum.Application_octet_stream;
-                                attchment1.ContentDisposition = ContentDisposition_enum.Attachment;
-                                attchment1.ContentTransferEncoding = ContentTransferEncoding_enum.Base64;
-                                attchment1.ContentDisposition_FileName = attachment1Name;
-                                attchment1.DataFromFile(attach);
+                                attachmentName = System.IO.Path.GetFileName(attach);
+                                MimeEntity attachment = me.ChildEntities.Add();
+                                attachment.ContentType = MediaType_enum.Application_octet_stream;
+                                attachment.ContentDisposition = ContentDisposition_enum.Attachment;
+                                attachment.ContentTransferEncoding = ContentTransferEncoding_enum.Base64;
+                                attachment.ContentDisposition_FileName = attachmentName;
+                                attachment.DataFromFile(attach);
                             }
                         }
                     }
@@ -1892,20 +1892,20 @@ namespace MBOXtoNSFConverter
                 try
                 {
                     // Add email body
-                    MimeEntity attchment2 = me.ChildEntities.Add();
+                    MimeEntity body = me.ChildEntities.Add();
                     if (bodyType == RES.STR_FOLDERTYPETEXTPLAIN)
                     {
-                        attchment2.ContentType = MediaType_enum.Text_plain;
-                        attchment2.ContentTransferEncoding = ContentTransferEncoding_enum.QuotedPrintable;
-                        attchment2.ContentDisposition = ContentDisposition_enum.Inline;
-                        attchment2.DataText = contents;
+                        body.ContentType = MediaType_enum.Text_plain;
+                        body.ContentTransferEncoding = ContentTransferEncoding_enum.QuotedPrintable;
+                        body.ContentDisposition = ContentDisposition_enum.Inline;
+                        body.DataText = contents;
                     }
                     else if (bodyType == RES.STR_FOLDERTYPEINLINE)
                     {
-                        attchment2.ContentType = MediaType_enum.Text_html;
-                        attchment2.ContentTransferEncoding = ContentTransferEncoding_enum.QuotedPrintable;
-                        attchment2.ContentDisposition = ContentDisposition_enum.Inline;
-                        attchment2.DataText = contents;
+                        body.ContentType = MediaType_enum.Text_html;
+                        body.ContentTransferEncoding = ContentTransferEncoding_enum.QuotedPrintable;
+                        body.ContentDisposition = ContentDisposition_enum.Inline;
+                        body.DataText = contents;
                     }
                 }
                 catch
