@@ -298,8 +298,7 @@ namespace MBOXtoNSFConverter
                                                                         MimeEntity entity = message.MimeEntities[ei];
                                                                         if (entity.Data != null)
                                                                         {
-                                                                            var data = entity.Data;
-                                                                            mapiMessage.SetBodyContent(GetStringFromStream(data), BodyContentType.Rtf);
+                                                                            mapiMessage.SetBodyContent(GetStringFromStream(entity.Data), BodyContentType.Rtf);
                                                                         }
                                                                     }
                                                                 }
@@ -489,7 +488,6 @@ namespace MBOXtoNSFConverter
                                                     strFromMsg = "";
                                                     strCCMsg = "";
                                                     strBCCMsg = "";
-                                                    System.IO.Path.GetTempPath();
                                                     string text = "";
                                                     string content = "";
                                                     MimeEntity[] me = message.MimeEntities;
@@ -528,8 +526,7 @@ namespace MBOXtoNSFConverter
                                                                         MimeEntity entity = message.MimeEntities[ei];
                                                                         if (entity.Data != null)
                                                                         {
-                                                                            var data = entity.Data;
-                                                                            content = GetStringFromStream(data);
+                                                                            content = GetStringFromStream(entity.Data);
                                                                             text = RES.STR_FOLDERTYPETEXTPLAIN;
                                                                         }
                                                                     }
@@ -644,18 +641,14 @@ namespace MBOXtoNSFConverter
                                                         }
                                                     }
 
-                                                    NotesStream strm;
-
-                                                    strm = s.CreateStream();
+                                                    NotesStream strm = s.CreateStream();
 
                                                     NotesDocument newDoc = db.CreateDocument();
                                                     newDoc.ReplaceItemValue("Form", "Memo");
 
                                                     NotesMIMEEntity MIMEBody = newDoc.CreateMIMEEntity("Body");
 
-                                                    NotesMIMEHeader MIMEHeader
-
-                                                    = MIMEBody.CreateHeader("Subject");
+                                                    NotesMIMEHeader MIMEHeader = MIMEBody.CreateHeader("Subject");
                                                     MIMEHeader.SetHeaderVal(subject);
 
                                                     MIMEHeader = MIMEBody.CreateHeader("To");
@@ -675,8 +668,7 @@ namespace MBOXtoNSFConverter
 
                                                     newDoc.ReplaceItemValue("PostedDate", message.MainEntity.Date);
                                                     strm.WriteText(content, EOL_TYPE.EOL_PLATFORM);
-                                                    MIME_ENCODING enc;
-                                                    enc = default(MIME_ENCODING);
+                                                    MIME_ENCODING enc = default(MIME_ENCODING);
                                                     if (text == RES.STR_FOLDERTYPEINLINE)
                                                     {
                                                         MIMEBody.SetContentFromText(strm, @"text/html; charset=UTF-8", enc);
@@ -696,7 +688,7 @@ namespace MBOXtoNSFConverter
 
                                                         if (message.Attachments[t].ContentDisposition_FileName != null)
                                                         {
-                                                            var name = message.Attachments[t].ContentDisposition_FileName.ToString();
+                                                            var name = message.Attachments[t].ContentDisposition_FileName;
                                                             name = name.Replace("\t", "");
                                                             name = name.Substring(name.LastIndexOfAny(new[] { '\\', '/', ':' }) + 1);
                                                             string filename = tempPath + name;
@@ -898,8 +890,7 @@ namespace MBOXtoNSFConverter
                                                                         MimeEntity entity = message.MimeEntities[ei];
                                                                         if (entity.Data != null)
                                                                         {
-                                                                            var data = entity.Data;
-                                                                            mapiMessage.SetBodyContent(GetStringFromStream(data), BodyContentType.Rtf);
+                                                                            mapiMessage.SetBodyContent(GetStringFromStream(entity.Data), BodyContentType.Rtf);
                                                                         }
                                                                     }
                                                                 }
@@ -1067,8 +1058,7 @@ namespace MBOXtoNSFConverter
                                                                         MimeEntity entity = message.MimeEntities[ei];
                                                                         if (entity.Data != null)
                                                                         {
-                                                                            var data = entity.Data;
-                                                                            mapiMessage.SetBodyContent(GetStringFromStream(data), BodyContentType.Rtf);
+                                                                            mapiMessage.SetBodyContent(GetStringFromStream(entity.Data), BodyContentType.Rtf);
                                                                         }
                                                                     }
                                                                 }
@@ -1239,8 +1229,7 @@ namespace MBOXtoNSFConverter
                                                                         MimeEntity entity = message.MimeEntities[ei];
                                                                         if (entity.Data != null)
                                                                         {
-                                                                            var data = entity.Data;
-                                                                            mapiMessage.SetBodyContent(GetStringFromStream(data), BodyContentType.Rtf);
+                                                                            mapiMessage.SetBodyContent(GetStringFromStream(entity.Data), BodyContentType.Rtf);
                                                                         }
                                                                     }
                                                                 }
@@ -1352,9 +1341,7 @@ namespace MBOXtoNSFConverter
 
             if (File.Exists(s))
             {
-                string timeStamp;
-                DateTime dt = DateTime.Now;
-                timeStamp = dt.ToString();
+                string timeStamp = DateTime.Now.ToString();
                 timeStamp = timeStamp.Replace("-", "");
                 timeStamp = timeStamp.Replace(@"\", "");
                 timeStamp = timeStamp.Replace(RES.STR_DATESEPARATOR, "");
@@ -1677,10 +1664,9 @@ namespace MBOXtoNSFConverter
                             if (address != "")
                             {
                                 string[] parts = System.Text.RegularExpressions.Regex.Split(address, @":");
-                                int lenSplit = 0;
+                                int lenSplit = parts.Length;
                                 string newMail = "";
                                 string newMailTo1 = "";
-                                lenSplit = parts.Length;
                                 if (lenSplit == 1)
                                 {
                                     me.To.Add(new MailboxAddress(address));
@@ -1692,8 +1678,7 @@ namespace MBOXtoNSFConverter
                                         newMail = parts[0];
                                         newMailTo1 = parts[1];
                                         // For replacing apostrophe
-                                        var newMailTo = newMailTo1.Replace(@"""", " ");
-                                        newMailTo1 = newMailTo;
+                                        newMailTo1 = newMailTo1.Replace(@"""", " ");
                                     }
                                     if (newMail == newMailTo1)
                                     {
@@ -1721,8 +1706,7 @@ namespace MBOXtoNSFConverter
                             if (address != "")
                             {
                                 string[] parts = System.Text.RegularExpressions.Regex.Split(address, @":");
-                                int lenSplit = 0;
-                                lenSplit = parts.Length;
+                                int lenSplit = parts.Length;
                                 if (lenSplit == 1)
                                 {
                                     me.From.Add(new MailboxAddress(address));
@@ -1736,8 +1720,7 @@ namespace MBOXtoNSFConverter
                                         newMail = parts[0];
                                         newMailTo1 = parts[1];
                                         // For replacing apostrophe
-                                        var newMailTo = newMailTo1.Replace(@"""", " ");
-                                        newMailTo1 = newMailTo;
+                                        newMailTo1 = newMailTo1.Replace(@"""", " ");
                                     }
                                     if (newMail == newMailTo1)
                                     {
@@ -1765,8 +1748,7 @@ namespace MBOXtoNSFConverter
                             if (address != "")
                             {
                                 string[] parts = System.Text.RegularExpressions.Regex.Split(address, @":");
-                                int lenSplit = 0;
-                                lenSplit = parts.Length;
+                                int lenSplit = parts.Length;
                                 if (lenSplit == 1)
                                 {
                                     me.Cc.Add(new MailboxAddress(address));
@@ -1781,8 +1763,7 @@ namespace MBOXtoNSFConverter
                                         newMail = parts[0];
                                         newMailTo1 = parts[1];
                                         // For replacing apostrophe
-                                        var newMailTo = newMailTo1.Replace(@"""", " ");
-                                        newMailTo1 = newMailTo;
+                                        newMailTo1 = newMailTo1.Replace(@"""", " ");
                                     }
                                     if (newMail == newMailTo1)
                                     {
@@ -1810,8 +1791,7 @@ namespace MBOXtoNSFConverter
                             if (address != "")
                             {
                                 string[] parts = System.Text.RegularExpressions.Regex.Split(address, @":");
-                                int lenSplit = 0;
-                                lenSplit = parts.Length;
+                                int lenSplit = parts.Length;
                                 if (lenSplit == 1)
                                 {
                                     me.Bcc.Add(new MailboxAddress(address));
@@ -1826,8 +1806,7 @@ namespace MBOXtoNSFConverter
                                         newMail = parts[0];
                                         newMailTo1 = parts[1];
                                         // For replacing apostrophe
-                                        var newMailTo = newMailTo1.Replace(@"""", " ");
-                                        newMailTo1 = newMailTo;
+                                        newMailTo1 = newMailTo1.Replace(@"""", " ");
                                     }
                                     if (newMail == newMailTo1)
                                     {
@@ -2149,9 +2128,7 @@ namespace MBOXtoNSFConverter
 
             if (File.Exists(s))
             {
-                string timeStamp;
-                DateTime dt = DateTime.Now;
-                timeStamp = dt.ToString();
+                string timeStamp = DateTime.Now.ToString();
                 timeStamp = timeStamp.Replace("-", "");
                 timeStamp = timeStamp.Replace(@"\", "");
                 timeStamp = timeStamp.Replace("/", "");
@@ -2294,8 +2271,7 @@ namespace MBOXtoNSFConverter
                                 {
                                     try
                                     {
-                                        Mime message = new Mime();
-                                        message = Mime.Parse(df.FullName);
+                                        Mime message = Mime.Parse(df.FullName);
 
                                         MessageList.Add(message);
 
@@ -2428,7 +2404,7 @@ namespace MBOXtoNSFConverter
                                             }
                                         }
                                         messageHeader.no = idccount;
-                                        messageHeader.Date = date.ToString();
+                                        messageHeader.Date = date;
                                         messageHeader.From = senderEmail;
                                         messageHeader.Subject = subject;
                                         MessageHeaderList.Add(messageHeader);
@@ -2494,8 +2470,7 @@ namespace MBOXtoNSFConverter
                             string bCCMail = "";
                             string subject = "";
                             string date = "";
-                            Mime message = new Mime();
-                            message = Mime.Parse(emlFile);
+                            Mime message = Mime.Parse(emlFile);
                             MessageList.Add(message);
                             messageHeader = new clsMessageHeader();
                             MimeEntity[] me = message.MimeEntities;
@@ -2615,7 +2590,7 @@ namespace MBOXtoNSFConverter
                                     }
                                 }
                                 date = message.MainEntity.Date.ToString();
-                                if (date.ToString() == default(DateTime).ToString())
+                                if (date == default(DateTime).ToString())
                                 {
                                     date = GetDateFromText(messageText).ToString();
                                 }
@@ -2630,7 +2605,7 @@ namespace MBOXtoNSFConverter
                                 }
                             }
                             messageHeader.no = messageIndex;
-                            messageHeader.Date = date.ToString();
+                            messageHeader.Date = date;
                             messageHeader.From = senderEmail;
                             messageHeader.Subject = subject;
                             MessageHeaderList.Add(messageHeader);
