@@ -2139,27 +2139,27 @@ namespace MBOXtoNSFConverter
             return s;
         }
 
-        private void SavePstIsStart_Click(object sender, System.EventArgs e)
+        private void SaveAsPST_Click(object sender, System.EventArgs e)
         {
             whatToExport = RES.STR_PSTTYPE;
         }
 
-        private void SaveAsNSFIsStart_Click(object sender, System.EventArgs e)
+        private void SaveAsNSF_Click(object sender, System.EventArgs e)
         {
             whatToExport = RES.STR_NSF;
         }
 
-        private void LnkConverteTyp_Checked(object sender, EventArgs e)
+        private void SaveAsEML97OrFlatFiles_Checked(object sender, EventArgs e)
         {
             whatToExport = RES.STR_EML97ORFLATFILES;
         }
 
-        private void SaveMsgIsStart_Click(object sender, EventArgs e)
+        private void SaveAsMSG_Click(object sender, EventArgs e)
         {
             whatToExport = RES.STR_MSGTYPE;
         }
 
-        private void reCheckMsgToPSTEOFT(object sender, EventArgs e)
+        private void SaveAsMSGEOFT_Checked(object sender, EventArgs e)
         {
             whatToExport = RES.STR_MSGEOFT;
         }
