@@ -1477,10 +1477,10 @@ namespace MBOXtoNSFConverter
             }
         }
 
-        private string CleanSubject(string from)
+        private string CleanSubject(string subject)
         {
-            from = from.Replace("-", "");
-            return from.Replace(" ", string.Empty);
+            subject = subject.Replace("-", "");
+            return subject.Replace(" ", string.Empty);
         }
 
         public bool ByteArrayToFile(string _FileName, byte[] _ByteArray)
@@ -2263,7 +2263,7 @@ namespace MBOXtoNSFConverter
                         int count = dinfo.GetFiles().Count();
                         if (count > 0)
                         {
-                            int idccount = 0;
+                            int messageIndex = 0;
                             foreach (var df in dinfo.GetFiles())
                             {
                                 var origExtension = df.Extension;
@@ -2403,12 +2403,12 @@ namespace MBOXtoNSFConverter
                                                 messageHeader.Att = true;
                                             }
                                         }
-                                        messageHeader.no = idccount;
+                                        messageHeader.no = messageIndex;
                                         messageHeader.Date = date;
                                         messageHeader.From = senderEmail;
                                         messageHeader.Subject = subject;
                                         MessageHeaderList.Add(messageHeader);
-                                        idccount++;
+                                        messageIndex++;
 
                                         if (lnkMailFolder.InvokeRequired)
                                         {
