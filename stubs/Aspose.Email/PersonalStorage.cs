@@ -44,7 +44,7 @@ namespace Aspose.Email.Outlook.Pst
         public static PersonalStorage Create(string path, FileFormatVersion version)
         {
             PersonalStorage pst = new PersonalStorage(path);
-            pst.Dispose();
+            pst.Write();
             return pst;
         }
 
@@ -83,6 +83,12 @@ namespace Aspose.Email.Outlook.Pst
         }
 
         public void Dispose()
+        {
+            Write();
+        }
+
+        // The store's listing: its name, then each folder with its messages
+        private void Write()
         {
             List<string> lines = new List<string> { Heading, "Store: " + Store.DisplayName };
             RootFolder.List(lines);
